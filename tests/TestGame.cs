@@ -1,0 +1,64 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using GNetwork;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>A new game for each test: the singletons dropped, one GameCenter, the log captured.</summary>
+static class TestGame
+{
+    public static StringWriter Log;
+
+    public static void Fresh(int serverPort)
+    {
+        NetManager.Instance.Disconnect(false);
+        NetReqGWLoginManager.Instance.Disconnect(false);
+        ((IList)typeof(Engine).GetField("behaviours", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        foreach (Type t in typeof(GameModule).Assembly.GetTypes())
+        {
+            if (t.BaseType != null && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(Singleton<>))
+            {
+                t.BaseType.GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
+        }
+        NetManager.Instance = new NetManager();
+        NetReqGWLoginManager.Instance = new NetReqGWLoginManager();
+        NetReqGWLoginManager.CurrentGWState = GWLoginState.CONNECT_NONE;
+        MatchData.CurrentMode = message.GameMode.Free3v3;
+        GlobalCfg.IsAgent = false;
+        GlobalCfg.ServerPORT = serverPort;
+        PlayerSetting.Instance.Account = "";
+        PlayerSetting.Instance.Pwd = "";
+        PlayerSetting.Instance.NickName = "";
+        Log = new StringWriter();
+        Console.SetOut(Log);
+        new GameCenter();
+    }
+
+    /// <summary>Runs frames of 0.02 s, about as fast as real time, until the condition holds (false after 10 s).</summary>
+    public static bool RunUntil(Func<bool> condition)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (clock.Elapsed.TotalSeconds > 10)
+            {
+                return false;
+            }
+            Engine.Frame(0.02f);
+            Thread.Sleep(15);
+        }
+        return true;
+    }
+
+    public static bool Logged(string text)
+    {
+        return Log.ToString().Contains(text);
+    }
+}
