@@ -287,10 +287,11 @@ public class GameModule : Singleton<GameModule>
         // diff is the number of seconds since the last gateway heartbeat reply.
         float diff = Time.realtimeSinceStartup - NetReqGWLoginManager.Instance.ReviceHeartTime;
 
-        if (NetReqGWLoginManager.Instance.IsConnected && NetReqGWLoginManager.CurrentGWState >= GWLoginState.LOGIN_OK)
+        if (NetReqGWLoginManager.Instance.IsConnected && NetReqGWLoginManager.CurrentGWState >= GWLoginState.LOGIN_OK && diff <= NetReqGWLoginManager.HeartPackTime*5)
         {
-            // Heartbeats go out only after the gateway login has succeeded, and only once
-            // SendHeartTime is reached. SetSendHeartTime then schedules the next one.
+            // Heartbeats go out only after the gateway login has succeeded, while the last reply is
+            // at most five heartbeat intervals old, and only once SendHeartTime is reached.
+            // SetSendHeartTime then schedules the next one. A longer silence falls to the else.
             if (Time.realtimeSinceStartup >= NetReqGWLoginManager.Instance.SendHeartTime)
             {
                 SendGWHeratBeat();

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Web;
 using UnityEngine;
 using Xunit;
@@ -17,10 +16,7 @@ class SilentServer : IDisposable
 
     public SilentServer()
     {
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        Port = TestGame.FreePort();
         listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
         listener.Start();
         Accept();

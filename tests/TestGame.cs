@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using GNetwork;
@@ -33,12 +35,18 @@ static class TestGame
         MatchData.CurrentMode = message.GameMode.Free3v3;
         GlobalCfg.IsAgent = false;
         GlobalCfg.ServerPORT = serverPort;
-        PlayerSetting.Instance.Account = "";
-        PlayerSetting.Instance.Pwd = "";
-        PlayerSetting.Instance.NickName = "";
         Log = new StringWriter();
         Console.SetOut(Log);
         new GameCenter();
+    }
+
+    public static int FreePort()
+    {
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
     }
 
     /// <summary>Runs frames of 0.02 s, about as fast as real time, until the condition holds (false after 10 s).</summary>
