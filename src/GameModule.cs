@@ -1136,8 +1136,9 @@ public class GameModule : Singleton<GameModule>
         {
             MatchEventDispatcher.Instance.TrigerEvent(MatchEventKey.ShortOfEnergy, data);
         }
-		else if (get.event_id == TriggerEventId.ShootStart)//射门
+		else if (get.event_id == TriggerEventId.ShootStart)//射门开始
 		{
+		    MatchEventDispatcher.Instance.TrigerEvent(MatchEventKey.ShootStart, data);
 			if (MatchData.Instance.IsSelf(get.start_id))
 			{
 				MatchEventDispatcher.Instance.TrigerEvent(MatchEventKey.Camera_Action, data);
@@ -1172,11 +1173,6 @@ public class GameModule : Singleton<GameModule>
         {
             data.val1 = get.end_id;//目标球员 或 TriggerEventDataType.Bool的值
             MatchEventDispatcher.Instance.TrigerEvent(MatchEventKey.Boost, data);
-        }
-        else if (get.event_id == TriggerEventId.ShootStart)//射门开始
-        {
-
-            MatchEventDispatcher.Instance.TrigerEvent(MatchEventKey.ShootStart, data);
         }
 		
 	}

@@ -3,31 +3,8 @@ using GNetwork;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The stand-in game server in-process, the client's settings pointed at it.</summary>
-public class GatewayTests : IDisposable
+public class GatewayTests : ServerTest
 {
-    protected int[] ports = { TestGame.FreePort(), TestGame.FreePort(), TestGame.FreePort() };
-    protected GameServer server;
-
-    public GatewayTests()
-    {
-        server = new GameServer(ports[0], ports[1], ports[2]);
-        server.Start();
-        TestGame.Fresh(ports[0]);
-        PlayerSetting.Instance.Account = "";
-        PlayerSetting.Instance.Pwd = "";
-    }
-
-    public void Dispose()
-    {
-        server.Stop();
-    }
-
-    protected static bool LoggedIn()
-    {
-        return TestGame.Logged("连接网关服务器登录成功");
-    }
-
     [Fact]
     public void AutoLoginMakesAnAccountThatTheNextLaunchReuses()
     {

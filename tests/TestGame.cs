@@ -70,3 +70,44 @@ static class TestGame
         return Log.ToString().Contains(text);
     }
 }
+
+/// <summary>The stand-in game server in-process, the client's settings pointed at it.</summary>
+public abstract class ServerTest : IDisposable
+{
+    protected int[] ports = { TestGame.FreePort(), TestGame.FreePort(), TestGame.FreePort() };
+    protected GameServer server;
+
+    public ServerTest()
+    {
+        server = new GameServer(ports[0], ports[1], ports[2]);
+        server.Start();
+        TestGame.Fresh(ports[0]);
+        PlayerSetting.Instance.Account = "";
+        PlayerSetting.Instance.Pwd = "";
+    }
+
+    public void Dispose()
+    {
+        server.Stop();
+    }
+
+    protected static bool LoggedIn()
+    {
+        return TestGame.Logged("连接网关服务器登录成功");
+    }
+
+    protected static void EnterMatch()
+    {
+        Assert.True(TestGame.RunUntil(LoggedIn));
+        GameModule.Instance.Login_2();
+        Assert.True(TestGame.RunUntil(() => UIManager.instance.GetMain<UIMatch>() != null));
+    }
+
+    /// <summary>Sends a push as a line typed into the server, then runs frames until it is handled.</summary>
+    protected void Push(string line, Func<bool> handled)
+    {
+        TestGame.Log.GetStringBuilder().Clear();
+        server.Push(line);
+        Assert.True(TestGame.RunUntil(handled), line);
+    }
+}
