@@ -23,21 +23,8 @@ public class Singleton<T> where T : new()
 
 namespace TsiU
 {
-    public class TSingleton<T> where T : new()
+    public class TSingleton<T> : Singleton<T> where T : new()
     {
-        static T s_instance;
-
-        public static T Instance
-        {
-            get
-            {
-                if (s_instance == null)
-                {
-                    s_instance = new T();
-                }
-                return s_instance;
-            }
-        }
     }
 }
 

@@ -149,7 +149,7 @@ namespace GNetwork
             }
             while (received.Count >= 4 && socket == current)
             {
-                int length = NetUtil.ReadInt(received.ToArray(), 0);
+                int length = NetUtil.ReadInt(received.GetRange(0, 4).ToArray(), 0);
                 if (received.Count < 4 + length)
                 {
                     break;
