@@ -24,7 +24,7 @@ static class TestGame
         ((IList)typeof(Engine).GetField("behaviours", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         foreach (Type t in typeof(GameModule).Assembly.GetTypes())
         {
-            if (t.BaseType != null && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(Singleton<>))
+            if (!t.IsGenericTypeDefinition && t.BaseType != null && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(Singleton<>))
             {
                 t.BaseType.GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             }
