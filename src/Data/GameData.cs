@@ -65,7 +65,7 @@ public class MatchData : Singleton<MatchData>
     public int CurrentHolder = -1;
     public List<string> broadcastList = new List<string>();
 
-    public int selfPlayerId;
+    int selfPlayerId;
     public Dictionary<int, p_user_info> users = new Dictionary<int, p_user_info>();
     public Dictionary<int, int> energies = new Dictionary<int, int>();
 
