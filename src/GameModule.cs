@@ -1412,13 +1412,15 @@ public class GameModule : Singleton<GameModule>
         StopPing();
         // LastPingTime is seeded to now, so the first checks pass before any reply has arrived.
         LastPingTime = Time.realtimeSinceStartup;
-        GameCenter.instance.StartCoroutine(ServerPingLoop());
+        PingLoop = ServerPingLoop();
+        GameCenter.instance.StartCoroutine(PingLoop);
     }
 
+    IEnumerator PingLoop;
     public void StopPing()
     {
-        // This call stops by name, while StartPing starts the loop from an IEnumerator instance.
-        GameCenter.instance.StopCoroutine("ServerPingLoop");
+        // The loop is stopped through the IEnumerator instance that StartPing started it from.
+        if (PingLoop != null) GameCenter.instance.StopCoroutine(PingLoop);
     }
 
 

@@ -37,9 +37,9 @@ namespace UnityEngine
             Step(r);
         }
 
-        public void StopCoroutine(string methodName)
+        public void StopCoroutine(IEnumerator routine)
         {
-            routines.RemoveAll(r => r.body.GetType().Name.StartsWith("<" + methodName + ">"));
+            routines.RemoveAll(r => r.body == routine);
         }
 
         void Step(Routine r)
