@@ -513,13 +513,13 @@ public class GameModule : Singleton<GameModule>
         System.IO.MemoryStream stream = new System.IO.MemoryStream(bdata);
         if (c == (int)MessageID.RetErrorMsg)
         {
-            Login1Error = (RetErrorMsg)ProtoBuf.Serializer.Deserialize<RetErrorMsg>(stream);
+            Login1Error = ProtoBuf.Serializer.Deserialize<RetErrorMsg>(stream);
             Debuger.Log("Login1 ErrCode:" + Login1Error.RetCode);
             UIManager.instance.ShowTip("Login1 ErrCode:" + Login1Error.RetCode);
         }
         else if (c == (int)MessageID.RetLoginMsg)
         {
-            Login1Msg = (RetLoginMsg)ProtoBuf.Serializer.Deserialize<RetLoginMsg>(stream);
+            Login1Msg = ProtoBuf.Serializer.Deserialize<RetLoginMsg>(stream);
             // The account and password issued by the server overwrite the local settings, so later
             // logins reuse them.
             PlayerSetting.instance.Account = Login1Msg.Account;
@@ -741,14 +741,14 @@ public class GameModule : Singleton<GameModule>
         connectGatewayTime = 0;
         if (c == (int)MessageID.RetErrorMsg)
         {
-            Login1Error = (RetErrorMsg)ProtoBuf.Serializer.Deserialize<RetErrorMsg>(stream);
+            Login1Error = ProtoBuf.Serializer.Deserialize<RetErrorMsg>(stream);
             Debuger.Log("网关链接错误 RequestGWAddr ErrCode:" + Login1Error.RetCode, LogColor.Red);
             string showText = "网关链接错误，请重新连接!";
             ShowReLogin_1UI(showText);
         }
         else if (c == (int)MessageID.RetGWAddr)
         {
-            RetGWAddr get = (RetGWAddr)ProtoBuf.Serializer.Deserialize<RetGWAddr>(stream);
+            RetGWAddr get = ProtoBuf.Serializer.Deserialize<RetGWAddr>(stream);
             string ad = get.Address;
             // An address without ':' is ignored silently and no connection is attempted. The
             // expected form is host:port.
@@ -1309,7 +1309,7 @@ public class GameModule : Singleton<GameModule>
         System.IO.MemoryStream stream = new System.IO.MemoryStream(bdata);
         if (c == (int)MessageID.RetErrorMsg)
         {
-            Login1Error = (RetErrorMsg)ProtoBuf.Serializer.Deserialize<RetErrorMsg>(stream);
+            Login1Error = ProtoBuf.Serializer.Deserialize<RetErrorMsg>(stream);
             Debuger.Log("login1 errcode=" + Login1Error.RetCode);
             UIManager.instance.ShowTip("login1 errcode=" + Login1Error.RetCode);
         }
@@ -1368,7 +1368,7 @@ public class GameModule : Singleton<GameModule>
         System.IO.MemoryStream stream = new System.IO.MemoryStream(bdata);
         if (c == (int)MessageID.RetErrorMsg)
         {
-            Login1Error = (RetErrorMsg)ProtoBuf.Serializer.Deserialize<RetErrorMsg>(stream);
+            Login1Error = ProtoBuf.Serializer.Deserialize<RetErrorMsg>(stream);
             Debuger.Log("RoleStatistic errcode=" + Login1Error.RetCode);
             UIManager.instance.ShowTip("RoleStatistic errcode=" + Login1Error.RetCode);
         }
