@@ -401,7 +401,7 @@ public class GameModule : Singleton<GameModule>
     #endregion
 
     public SelectRole CurrentSelectRoleJob { get; private set;}
-    public void SetSelectRoleJob(message.SelectRole e) { CurrentSelectRoleJob = e; }
+    public void SetSelectRoleJob(SelectRole e) { CurrentSelectRoleJob = e; }
 
     List<int> curSelectSkillList;
     public List<int> CurrentSelectSkillList { get { if (curSelectSkillList == null) return new List<int>(); return curSelectSkillList; } private set { } }
@@ -482,7 +482,7 @@ public class GameModule : Singleton<GameModule>
 		HttpManager.Instance.Excute();
 		// The loading overlay is shown after the request is queued. It is hidden later by
 		// ShowReLogin_1UI or OnGWNetLoginOk.
-		Singleton<UIManager>.Instance.MsgUI.ShowLoading("自动登陆中...");
+		UIManager.Instance.MsgUI.ShowLoading("自动登陆中...");
 
     }
     void OnLogin_1_Error(string error)
@@ -639,7 +639,7 @@ public class GameModule : Singleton<GameModule>
         HttpManager.Request rq = new HttpManager.Request(login_2_httpsrv, OnH_Login_2, OnH_Login_2_Error, login_2_form);
 		HttpManager.Instance.Push(rq);
 		HttpManager.Instance.Excute();
-		Singleton<UIManager>.Instance.MsgUI.ShowLoading("连接比赛网关");
+		UIManager.Instance.MsgUI.ShowLoading("连接比赛网关");
     }
 
     void OnH_Login_2(WWW www)
@@ -848,7 +848,7 @@ public class GameModule : Singleton<GameModule>
         // The flag is reset before connecting and set to the connect result in onConnectedRet.
         inConnentedRet = false;
         NetManager.Instance.Connect(ip, port, onConnectedRet);
-        Singleton<UIManager>.Instance.MsgUI.ShowLoading("正在连接比赛服务器");
+        UIManager.Instance.MsgUI.ShowLoading("正在连接比赛服务器");
     }
 
     bool inConnentedRet = false;
@@ -884,7 +884,7 @@ public class GameModule : Singleton<GameModule>
         }
         else
         {
-            Singleton<UIManager>.Instance.MsgUI.HideLoading();
+            UIManager.Instance.MsgUI.HideLoading();
             Debug.LogWarning("Connect Failed");
             string showText = "进入比赛失败，请重试！";
             ShowReLogin_1UI(showText);
@@ -918,7 +918,7 @@ public class GameModule : Singleton<GameModule>
             UIManager.instance.MsgUI.ShowTip("进入游戏服务器成功");
 
         UIManager.instance.MsgUI.HideLoading();
-        UIManager.instance.OpenMain<global::UIMatch>();
+        UIManager.instance.OpenMain<UIMatch>();
 
         //开始倒计时
         UIManager.instance.GetMain<UIMatch>().StartMatch(get.count_down - 1, get.state != 0);
@@ -952,7 +952,7 @@ public class GameModule : Singleton<GameModule>
 		netMgr.RegHandler<m_evaluation_event_toc>((int)MessageID.M_EVALUATION_EVENT_TOC, onEvaluation);
 		netMgr.RegHandler<m_aimanaged_toc>((int)MessageID.M_AIMANAGED_TOC, onAIManaged);
         netMgr.RegHandler<m_system_broadcast_toc>((int)MessageID.M_SYSTEM_BROADCAST_TOC, onSystemBoardcast);
-        netMgr.RegHandler<message.m_kicked_out_toc>((int)MessageID.M_KICKED_OUT_TOC, KickedOut);
+        netMgr.RegHandler<m_kicked_out_toc>((int)MessageID.M_KICKED_OUT_TOC, KickedOut);
 	}
 
 	void onEntitySynchronizationEventToc(m_entity_synchronization_event_toc get)
@@ -1077,7 +1077,7 @@ public class GameModule : Singleton<GameModule>
 
 	}
 
-	message.m_cutscenes_toc CurCutscene;
+	m_cutscenes_toc CurCutscene;
 	void onCut(m_cutscenes_toc get)
 	{
 		// The last cutscene is kept so that SkipCut can echo its type.
@@ -1319,7 +1319,7 @@ public class GameModule : Singleton<GameModule>
             Debuger.Log("login1 success.");
             OnViewRoleListToc(e);
             // The role center view must be open, because GetMain is used directly.
-            Singleton<UIManager>.Instance.GetMain<UIRoleCenter>().InfoUpdate(MsgType.ViewRoleList);
+            UIManager.Instance.GetMain<UIRoleCenter>().InfoUpdate(MsgType.ViewRoleList);
         }
     }
 
@@ -1377,7 +1377,7 @@ public class GameModule : Singleton<GameModule>
             m_view_role_statistic_toc e = ProtoBuf.Serializer.Deserialize<m_view_role_statistic_toc>(stream);
             Debuger.Log("RoleStatistic success.");
             OnViewRoleStatisticToc(e);
-            Singleton<UIManager>.Instance.GetMain<UIRoleCenter>().InfoUpdate(MsgType.ViewRoleStatistic);
+            UIManager.Instance.GetMain<UIRoleCenter>().InfoUpdate(MsgType.ViewRoleStatistic);
         }
     }
 
@@ -1438,7 +1438,7 @@ public class GameModule : Singleton<GameModule>
         while (true)
         {
             // The loop stops on its own once the game state returns to Null.
-            if (Singleton<GameData>.instance.CurrentState == GameState.Null) yield break;
+            if (GameData.instance.CurrentState == GameState.Null) yield break;
 
             SendServerPing();
             if (CheckNetConnection())
