@@ -573,8 +573,7 @@ public class GameModule : Singleton<GameModule>
         if (!NetReqGWLoginManager.Instance.IsConnected)
         {
             Debuger.Log("----->>>  !!!Login_2   !NetReqGWLoginManager.Instance.IsConnected******* ");
-            string showText = "网关断开,请重新连接!";
-            ShowReLogin_1UI(showText);
+            ShowReLogin_1UI("网关断开,请重新连接!");
             return;
         }
         // Without a step-one result, StartLogin runs first and ContinueLogin2 makes OnGWNetLoginOk
@@ -662,16 +661,14 @@ public class GameModule : Singleton<GameModule>
         else
         {
             Debuger.Log("Login2 ErrCode:" + login2Data[0], LogColor.Red);
-            string showText = "登陆错误,请重新连接!";
-            ShowReLogin_1UI(showText);
+            ShowReLogin_1UI("登陆错误,请重新连接!");
         }
     }
 
     void OnH_Login_2_Error(string error)
     {
         Debuger.Log("登陆错误：" + error);
-        string showText = "房间登陆错误,请检查网络状态！";
-        ShowReLogin_1UI(showText);
+        ShowReLogin_1UI("房间登陆错误,请检查网络状态！");
     }
 
 
@@ -693,8 +690,7 @@ public class GameModule : Singleton<GameModule>
         if (string.IsNullOrEmpty(GameData.Instance.Login1Key))
         {
             Debuger.Log("---->>!!!!!!!! ********  RequestGWAddr  获取网关服务器地址 Login1Key error   ", LogColor.Red);
-            string showText = "获取网关服务器地址错误，请重新连接!";
-            ShowReLogin_1UI(showText);
+            ShowReLogin_1UI("获取网关服务器地址错误，请重新连接!");
             return;
         }
         Debuger.Log("---->> ********  RequestGWAddr  获取网关服务器地址  ", LogColor.Green);
@@ -743,8 +739,7 @@ public class GameModule : Singleton<GameModule>
         {
             Login1Error = ProtoBuf.Serializer.Deserialize<RetErrorMsg>(stream);
             Debuger.Log("网关链接错误 RequestGWAddr ErrCode:" + Login1Error.RetCode, LogColor.Red);
-            string showText = "网关链接错误，请重新连接!";
-            ShowReLogin_1UI(showText);
+            ShowReLogin_1UI("网关链接错误，请重新连接!");
         }
         else if (c == (int)MessageID.RetGWAddr)
         {
@@ -770,8 +765,7 @@ public class GameModule : Singleton<GameModule>
     void OnH_GWNetAddr_Error(string error)
     {
         Debuger.Log("---->>!!!!!!!! ********  获取网关服务器错误 ", LogColor.Red);
-        string showText = "获取网关服务器地址错误,请检查网络状态！";
-        ShowReLogin_1UI(showText);
+        ShowReLogin_1UI("获取网关服务器地址错误,请检查网络状态！");
     }
 
 
@@ -798,8 +792,7 @@ public class GameModule : Singleton<GameModule>
             }
             else
             {
-                string showText = "连接网关服务器超时";
-                ShowReLogin_1UI(showText);
+                ShowReLogin_1UI("连接网关服务器超时");
             }
         }
     }
@@ -886,8 +879,7 @@ public class GameModule : Singleton<GameModule>
         {
             UIManager.Instance.MsgUI.HideLoading();
             Debug.LogWarning("Connect Failed");
-            string showText = "进入比赛失败，请重试！";
-            ShowReLogin_1UI(showText);
+            ShowReLogin_1UI("进入比赛失败，请重试！");
         }
     }
 
@@ -1228,10 +1220,9 @@ public class GameModule : Singleton<GameModule>
     void KickedOut(m_kicked_out_toc get)
     {
         MatchManager.Instance.QuitMatch(true);
-        string showText = "离开比赛时间过长，被踢出本场比赛。";
         Debuger.Log("----->>>  ****** 离开比赛时间过长，被踢出本场比赛。 ******* ", LogColor.Blue);
         // The match is quit before the notice is shown.
-        UIMessageBox.ShowBox(showText, "挂机提醒", null, null, true);
+        UIMessageBox.ShowBox("离开比赛时间过长，被踢出本场比赛。", "挂机提醒", null, null, true);
     }
     #endregion
 
