@@ -544,9 +544,6 @@ public class GameModule : Singleton<GameModule>
         if (GlobalCfg.IsAgent)
         {
             FNSdk.Instance().LogLoginFinish(mGameData.Agent_UID);
-            // The user id is the agent id and SDK uid joined by '_', then URL-escaped. It is not
-            // used by the SDK calls below.
-            string UserID = Uri.EscapeDataString(GlobalCfg.AgentID + "_" + mGameData.Agent_UID);
             string level = MatchData.Instance.level + "";
             string serverID = GameData.Instance.ServerID + "";
             string serverName = "server" + GameData.Instance.ServerID;
@@ -1256,7 +1253,6 @@ public class GameModule : Singleton<GameModule>
     {
         string c = ((int)MessageID.M_VIEW_ROLE_LIST_TOC).ToString();
         string a = PlayerSetting.instance.Account;
-        var version = GlobalCfg.globalcfg.SearchForChildByTag("version");
 
         user_init_httpsrv = GlobalCfg.ServerIP + ":" + GlobalCfg.ServerPORT + LOGIN0;
         user_init_form = new WWWForm();
@@ -1319,7 +1315,6 @@ public class GameModule : Singleton<GameModule>
         string c = ((int)MessageID.M_VIEW_ROLE_STATISTIC_TOC).ToString();
         string a = PlayerSetting.instance.Account;
         string roleIdStr = roleId.ToString();
-        var version = GlobalCfg.globalcfg.SearchForChildByTag("version");
 
         user_statistic_httpsrv = GlobalCfg.ServerIP + ":" + GlobalCfg.ServerPORT + LOGIN0;
         user_statistic_form = new WWWForm();
