@@ -197,7 +197,7 @@ public class GameModule : Singleton<GameModule>
 		InitLogin();
         InitMatch();
         InitSystem();
-		InitGameCenter();
+		InitRoleCenter();
 
         // Gateway handlers are registered last. NetUpdate then pumps the gateway and runs the
         // lost-link and heartbeat checks every frame.
@@ -226,7 +226,7 @@ public class GameModule : Singleton<GameModule>
 
     }
 
-    DateTime cutTime;
+    DateTime lastCheckTime;
     float curTime;
 
     public void OnApplicationPause(bool paused)
@@ -258,12 +258,12 @@ public class GameModule : Singleton<GameModule>
     private void LostCheck()
     {
         // The elapsed-time check runs about once per second of frame time. curTime accumulates
-        // deltaTime and is reset together with cutTime.
+        // deltaTime and is reset together with lastCheckTime.
         if (curTime > 1)
         {
             // A long gap between checks means frames stopped, for example while the app was in the
             // background. The gap is measured against wall-clock time in seconds.
-            TimeSpan timehasBeen = DateTime.Now - cutTime;
+            TimeSpan timehasBeen = DateTime.Now - lastCheckTime;
             double times = timehasBeen.TotalSeconds;
             // The state comparison uses LOGIN_OK - 1, so it also accepts the state just before
             // LOGIN_OK.
@@ -276,7 +276,7 @@ public class GameModule : Singleton<GameModule>
                 }
             }
           
-            cutTime = DateTime.Now;
+            lastCheckTime = DateTime.Now;
             curTime = 0;
         }
         curTime += Time.deltaTime;
@@ -1013,7 +1013,7 @@ public class GameModule : Singleton<GameModule>
 
 		// The old name and id are read before SetInfo overwrites them, because the leave event
 		// reports the departing player.
-		string head = player.Name;
+		string name = player.Name;
         int id = player.PlayerID;
 
 		player.SetInfo(get.user_info.id, get.user_info.name, get.user_info.is_npc);
@@ -1022,7 +1022,7 @@ public class GameModule : Singleton<GameModule>
 		// Leaving reuses the NewPlayer event, with val0 set to -1 instead of 1.
 		data.val0 = -1;//离开
 		data.val1 = id;
-		data.msg0 = head;
+		data.msg0 = name;
 
        
 
@@ -1225,7 +1225,7 @@ public class GameModule : Singleton<GameModule>
 
 
     #region 个人中心
-    protected void InitGameCenter()
+    protected void InitRoleCenter()
     {
         netMgr.RegHandler<m_view_role_list_toc>((int)MessageID.M_VIEW_ROLE_LIST_TOC, OnViewRoleListToc);
         netMgr.RegHandler<m_view_role_statistic_toc>((int)MessageID.M_VIEW_ROLE_STATISTIC_TOC, OnViewRoleStatisticToc);
